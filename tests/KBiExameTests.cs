@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using KBiExameBD;
 using Xunit;
 
 
@@ -50,11 +49,11 @@ namespace KBiExameBD.Tests
       return exame.AS_ApplyUpdates(proveedor, filas, 0, out errores, ref ownerData);
     }
 
-    private static object Leer(KBiExame exame, string proveedor, int count, ref object parametros, string comando = null)
+    private static object Leer(KBiExame exame, string proveedor, int count, ref object parametros)
     {
       object ownerData = null;
       int registros;
-      return exame.AS_GetRecords(proveedor, count, out registros, 0, comando, ref parametros, ref ownerData);
+      return exame.AS_GetRecords(proveedor, count, out registros, 0, null, ref parametros, ref ownerData);
     }
 
     [Fact]
