@@ -63,11 +63,9 @@ namespace KBiExameBD
         object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
         return (valor == null) ? (DBNull.Value) : (valor);
       }
-      catch (System.TimeoutException)
+      catch (System.TimeoutException exception)
       {
-        this.InicializaServer();
-        object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-        return (valor == null) ? (DBNull.Value) : (valor);
+        throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + this.Message);
       }
       catch (Exception exception)
       {
@@ -287,8 +285,12 @@ namespace KBiExameBD
     {
       g_valueA = valueA;
       g_valueB = valueB;
-      // Replaces the channel without closing the previous one; the service contract requires a
-      // session, so state set by earlier calls such as the login belongs to the old channel.
+      // Aborts the previous channel and replaces it; the service contract requires a session, so
+      // state set by earlier calls such as the login belonged to the old channel.
+      if (com != null)
+      {
+        ((System.ServiceModel.IClientChannel)com).Abort();
+      }
       com = new ServiceWrapper<IKBiExameWCF>(valueA, valueB).Channel;
     }
 
@@ -508,14 +510,9 @@ namespace KBiExameBD
           pDataOUT = pDataOUT2;
           return retorno;
       }
-      catch (System.TimeoutException)
+      catch (System.TimeoutException exception)
       {
-      	  InicializaServer();
-          Object[] vBidimensional = (object[])pDataIN;
-          object[] pDataOUT2;
-          int retorno = com.EjecutarSQL(vBidimensional, out pDataOUT2, out pStError);
-          pDataOUT = pDataOUT2;
-          return retorno;
+          throw new System.Runtime.InteropServices.COMException(exception.GetType().FullName + "  " + this.Message);
       }
       catch (Exception exception)
       {

@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 
@@ -159,7 +162,7 @@ namespace KBiExameBD.Tests
     public void TrasUnaCaida_LasLlamadasQueReintentanRepitenElLogin()
     {
       // Each bridge makes the first call on its dropped channel; Mono fails later calls on it with IOException.
-      KBiExame generico = Conectar(), lectura = Conectar(), sql = Conectar(), rechazado = Conectar(""), login = Conectar();
+      KBiExame generico = Conectar(), lectura = Conectar(), rechazado = Conectar(""), login = Conectar();
       Guardar(lectura, "Caida", new object[] { new object[] { 1 } });
       host.Close();
       host = KBiExameServer.Program.Abrir(port);
@@ -168,11 +171,51 @@ namespace KBiExameBD.Tests
       string error;
       Assert.EndsWith(Inactividad, Assert.Throws<COMException>(() => generico.Generic(DBNull.Value, out salida)).Message);
       Assert.Equal(new object[] { new object[] { 1 } }, Leer(lectura, "Caida", -1, ref parametros));
-      Assert.Equal(1, sql.EjecutarSQL(new object[] { "select" }, out salida, out error));
       Assert.Equal("Usuario o clave vacíos",
         Assert.Throws<COMException>(() => Leer(rechazado, "Caida", -1, ref parametros)).Message);
       Assert.Equal(0, login.ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
       Assert.NotEmpty(error);
+    }
+
+    [Fact]
+    public void UnaEsperaAgotada_NoRepiteLasEscrituras()
+    {
+      KBiExame guardar = Conectar(), sql = Conectar();
+      // Only the bridge holds its channel, so its wait is shortened there.
+      foreach (KBiExame exame in new[] { guardar, sql })
+      {
+        ((IContextChannel)typeof(KBiExame).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(exame))
+          .OperationTimeout = TimeSpan.FromMilliseconds(200);
+      }
+      Retenido log = new Retenido();
+      TextWriter consola = Console.Out;
+      Console.SetOut(log);
+      try
+      {
+        object salida;
+        string error;
+        Assert.EndsWith(Inactividad, Assert.Throws<COMException>(() => Guardar(guardar, "Espera", new object[] { 1 })).Message);
+        Assert.EndsWith(Inactividad, Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "insert" }, out salida, out error)).Message);
+      }
+      finally
+      {
+        SpinWait.SpinUntil(() => log.ToString().Contains("EjecutarSQL"), 5000);
+        Console.SetOut(consola);
+      }
+      Assert.Single(Regex.Matches(log.ToString(), "AS_ApplyUpdates"));
+      Assert.Single(Regex.Matches(log.ToString(), "EjecutarSQL"));
+    }
+
+    /// <summary>
+    /// Holds back the stand-in after it logs each call, so the bridge's wait runs out after the server has the call.
+    /// </summary>
+    private class Retenido : StringWriter
+    {
+      public override void WriteLine(string value)
+      {
+        base.WriteLine(value);
+        Thread.Sleep(1000);
+      }
     }
 
     [Fact]
