@@ -32,8 +32,8 @@ namespace KBiExameBD
     private object g_data_in;
     private object g_data_out;
     private string g_Txterror;
-    private string g_valueA;
-    private string g_valueB;
+    private string g_servidor;
+    private string g_puerto;
 
     #endregion "Declaración de variables globales"
 
@@ -267,7 +267,7 @@ namespace KBiExameBD
       // Rebuilds the channel from the endpoint values kept by the last Set_Appserver call, so a
       // reconnect needs Set_Appserver and ProgramLogin to have run at least once; before that both
       // values are null.
-      Set_Appserver(g_valueA, g_valueB);
+      Set_Appserver(g_servidor, g_puerto);
 
       // A return of 1 from the repeated login counts as failure and aborts the retry; any other
       // value, including the 0 that ProgramLogin returns after a connection or timeout error, lets
@@ -281,17 +281,17 @@ namespace KBiExameBD
 
     #region "Metodos Generales"
 
-    public void Set_Appserver(string valueA, string valueB)
+    public void Set_Appserver(string servidor, string puerto)
     {
-      g_valueA = valueA;
-      g_valueB = valueB;
+      g_servidor = servidor;
+      g_puerto = puerto;
       // Aborts the previous channel and replaces it; the service contract requires a session, so
       // state set by earlier calls such as the login belonged to the old channel.
       if (com != null)
       {
         ((System.ServiceModel.IClientChannel)com).Abort();
       }
-      com = new ServiceWrapper<IKBiExameWCF>(valueA, valueB).Channel;
+      com = new ServiceWrapper<IKBiExameWCF>(servidor, puerto).Channel;
     }
 
     public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)

@@ -8,16 +8,16 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
   /// <summary>
-  /// Opens a session channel of contract T to the application server at net.tcp://valueA:valueB/.
+  /// Opens a session channel of contract T to the application server at net.tcp://servidor:puerto/.
   /// </summary>
   public class ServiceWrapper<T>
   {
     public T Channel { get; private set; }
 
-    public ServiceWrapper(string valueA, string valueB)
+    public ServiceWrapper(string servidor, string puerto)
     {
       ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-        new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+        new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name));
       ObjectArrayKnownType.AddTo(factory.Endpoint);
       Channel = factory.CreateChannel();
     }
