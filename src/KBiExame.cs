@@ -89,7 +89,7 @@ namespace KBiExameBD
       object[] vLocal;
       // Only an object array is passed through as is; any other single value is wrapped, e.g. 5
       // becomes { 5 }.
-      if (Params is System.Object[] && !(Params is DBNull))
+      if (Params is System.Object[])
       {
         vLocal = (object[])Params;
       }
@@ -415,7 +415,7 @@ namespace KBiExameBD
       try
       {
         object[] vBidimensional = (object[])pArrPrograma;
-        object[] Pathresults = null;
+        object[] Pathresults;
         com.BuscarPathProgramaArreglo(vBidimensional, pStParams, pStTipUsua, pStCodUsua, out Pathresults);
         pDataOUT = Pathresults;
       }
@@ -441,8 +441,7 @@ namespace KBiExameBD
       try
       {
         Object[] vBidimensional = (object[])pDataIN;
-        int retorno = com.GenerarRMT(vBidimensional);
-        return retorno;
+        return com.GenerarRMT(vBidimensional);
       }
       catch (System.ServiceModel.FaultException exception)
       {
@@ -492,9 +491,9 @@ namespace KBiExameBD
       try
       {
         object[] vBidimensional = (object[])pDataIN;
-        object[] pDataOUT2;
-        int retorno = com.EjecutarSQL(vBidimensional, out pDataOUT2, out pStError);
-        pDataOUT = pDataOUT2;
+        object[] vBidimensionalSalida;
+        int retorno = com.EjecutarSQL(vBidimensional, out vBidimensionalSalida, out pStError);
+        pDataOUT = vBidimensionalSalida;
         return retorno;
       }
       catch (System.ServiceModel.FaultException exception)
@@ -505,9 +504,9 @@ namespace KBiExameBD
       {
       	  InicializaServer();
           Object[] vBidimensional = (object[])pDataIN;
-          object[] pDataOUT2;
-          int retorno = com.EjecutarSQL(vBidimensional, out pDataOUT2, out pStError);
-          pDataOUT = pDataOUT2;
+          object[] vBidimensionalSalida;
+          int retorno = com.EjecutarSQL(vBidimensional, out vBidimensionalSalida, out pStError);
+          pDataOUT = vBidimensionalSalida;
           return retorno;
       }
       catch (System.TimeoutException exception)
